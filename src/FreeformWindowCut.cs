@@ -49,7 +49,7 @@ public class FreeformWindowCut : Cut {
     /// </summary>
     /// <param name="camera">Camera.</param>
     /// <param name="targets">Targets.</param>
-	public override void precompute(Transform camera, List<Transform> targets) {
+	public void precompute(Transform camera, List<Transform> targets) {
 
         // Reset on every call so cuts from an earlier target or camera are not reused.
         preTriangles = new Dictionary<int, List<int>>();
@@ -351,7 +351,7 @@ public class FreeformWindowCut : Cut {
         geoTrans.gameObject.SetActive(false);
     }
 
-    public override void resetGeometry() {
+    public void resetGeometry() {
         // Does nothing before precompute has filled preTriangles.
         if (preTriangles != null && preTriangles.Any()) {
             cutMesh(0);
