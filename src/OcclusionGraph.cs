@@ -304,6 +304,21 @@ public class OcclusionGraph {
         return directOccluders[name];
     }
 
+    /// <summary>
+    /// An entry of the cache file. XmlSerializer writes public fields and settable properties only,
+    /// which System.Collections.Generic.KeyValuePair lacks, so within this class the name stands
+    /// for this pair.
+    /// </summary>
+    public struct KeyValuePair<TKey, TValue> {
+        public TKey Key;
+        public TValue Value;
+
+        public KeyValuePair(TKey key, TValue value) {
+            Key = key;
+            Value = value;
+        }
+    }
+
     static float layerVisibilityRATIO = 0.9f;
     static float graphOcclusionRATIO = 0.2f;
     public static string fileEnding = ".xml";
