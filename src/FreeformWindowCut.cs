@@ -285,21 +285,11 @@ public class FreeformWindowCut : Cut {
                 Vector3 centroid = computeCentroid(new List<Vector3>() { vn1, vn2, vn3 });
                 bool inWindow = pointIsInsidePolygon(camera.WorldToScreenPoint(geoTrans.transform.TransformPoint(centroid)), windowOnScreen);
 
-                // Even levels keep only the triangles inside the window. Levels 1, 3, 5, 7 and 9
-                // keep those outside it.
-                if (occlusionLevel == 2 || occlusionLevel == 4 || occlusionLevel == 6 || occlusionLevel == 8) {
-                    if (inWindow) {
-                        triangleList.Add(pn1);
-                        triangleList.Add(pn2);
-                        triangleList.Add(pn3);
-                    }
-                }
-                else {
-                    if (!inWindow) {
-                        triangleList.Add(pn1);
-                        triangleList.Add(pn2);
-                        triangleList.Add(pn3);
-                    }
+                // Every level keeps the triangles outside its window.
+                if (!inWindow) {
+                    triangleList.Add(pn1);
+                    triangleList.Add(pn2);
+                    triangleList.Add(pn3);
                 }
             }
         }
@@ -361,8 +351,8 @@ public class FreeformWindowCut : Cut {
     }
 
     /// <summary>
-    /// Merges all target collider bounds and casts a ray from the camera through eight points
-    /// derived from the box. Every target needs a MeshCollider, and targets must not be empty.
+    /// Merges all target collider bounds and casts a ray from the camera through each of the
+    /// box's eight corners. Every target needs a MeshCollider, and targets must not be empty.
     /// </summary>
     private bool targetIsFullyVisible(Transform cutModel, List<Transform> targets, Camera camera) {
         //only test bounding box
@@ -381,7 +371,7 @@ public class FreeformWindowCut : Cut {
                          new Vector3(0, y, 0) * bounds.size.y +
                          new Vector3(0, 0, z) * bounds.size.z;
 
-                    Vector3 pos = bounds.center + offset;
+                    Vector3 pos = bounds.min + offset;
 
                     Ray ray = camera.ViewportPointToRay(camera.WorldToViewportPoint(pos));
 
@@ -429,11 +419,8 @@ public class FreeformWindowCut : Cut {
                 }
             }
             catch (Exception e) {
-                // A parallel edge throws in lineIntersectionPoint. pe1_2D shares the point's y, so
-                // this branch always adds one.
-                if (pointOnScreen.y == pe1_2D.y) {
-                    numIntersections++;
-                }
+                // An edge parallel to the test ray, or of zero length, throws in
+                // lineIntersectionPoint and crosses nothing.
             }
         }
 
@@ -604,11 +591,9 @@ public class FreeformWindowCut : Cut {
          * @param percentDistance the percental distance of the innerboundary from the outerBoundary towards the centroid
          * @return List of the borderpoints of the innerBoundary
          */
-        outerBoundary.Add(outerBoundary[0]);
-
         List<Vector3> innerBoundary = new List<Vector3>();
 
-        for (int i = 0; i < outerBoundary.Count - 1; i++) {
+        for (int i = 0; i < outerBoundary.Count; i++) {
             Vector3 vecFromCentroid = centroid - outerBoundary[i];
             innerBoundary.Add(outerBoundary[i] + vecFromCentroid * percentDistance);
         }
