@@ -26,7 +26,7 @@ public class BoxCut : Cut
     /// occluder's bounds parameter space. Both are null when no hit qualified.
     /// </summary>
     private ParameterSpace vv = null, vv2 = null;
-    private Mesh startMesh = null; //used to reset the modified meshes to its origianl geo
+    private int[] startTriangles = null; //used to reset the modified meshes to its origianl geo
 
     public BoxCut(Transform geoTrans)
     {
@@ -39,9 +39,9 @@ public class BoxCut : Cut
         // colliders.
         geoTrans.gameObject.SetActive(true);
 
-        //save original mesh of geoTrans to reset geo afterwards
-        if (this.startMesh == null)
-            this.startMesh = geoTrans.GetComponent<MeshFilter>().mesh;
+        //save the original triangles of geoTrans to reset geo afterwards
+        if (this.startTriangles == null)
+            this.startTriangles = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
 
         triangles = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
         foreach (Transform target in targets)
@@ -217,15 +217,17 @@ public class BoxCut : Cut
     }
 
     /// <summary>
-    /// Only the collider's sharedMesh is restored here.
+    /// Gives the mesh and the collider the triangles from before the first cut again.
     /// </summary>
     public void resetGeometry()
     {
-        //if geo was cast after it is valid, startMesh is null, so just return
-        if (this.startMesh == null)
+        //if geo was cast after it is valid, startTriangles is null, so just return
+        if (this.startTriangles == null)
             return;
 
-        geoTrans.GetComponent<MeshCollider>().sharedMesh = this.startMesh;
+        Mesh mesh = geoTrans.GetComponent<MeshFilter>().mesh;
+        mesh.triangles = this.startTriangles;
+        geoTrans.GetComponent<MeshCollider>().sharedMesh = mesh;
     }
 
     public Transform getTransform()
