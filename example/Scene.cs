@@ -55,7 +55,10 @@ public static class Scene {
         return main;
     }
 
-    static void Start(MonoBehaviour behaviour) {
+    /// <summary>
+    /// Calls the behaviour's Start, as Unity does.
+    /// </summary>
+    public static void Start(MonoBehaviour behaviour) {
         behaviour.GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
             .Invoke(behaviour, null);
     }
