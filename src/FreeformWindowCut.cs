@@ -12,7 +12,7 @@ using System.Linq;
 //
 // First the occluder's vertices are projected onto the screen and their contour is taken as the outer 'window'.
 // The inner windows are derived by scaling this contour towards the center of the targets.
-// A cut keeps or removes the triangles of the occluder depending on whether they lie inside the window.
+// A cut removes the triangles of the occluder that lie inside the window and keeps the others.
 // Debug lines of the windows are drawn in scene.
 
 public class FreeformWindowCut : Cut {
@@ -591,9 +591,11 @@ public class FreeformWindowCut : Cut {
          * @param percentDistance the percental distance of the innerboundary from the outerBoundary towards the centroid
          * @return List of the borderpoints of the innerBoundary
          */
+        outerBoundary.Add(outerBoundary[0]);
+
         List<Vector3> innerBoundary = new List<Vector3>();
 
-        for (int i = 0; i < outerBoundary.Count; i++) {
+        for (int i = 0; i < outerBoundary.Count - 1; i++) {
             Vector3 vecFromCentroid = centroid - outerBoundary[i];
             innerBoundary.Add(outerBoundary[i] + vecFromCentroid * percentDistance);
         }
