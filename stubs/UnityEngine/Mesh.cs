@@ -57,15 +57,11 @@ namespace UnityEngine
 
     public class MeshCollider : Component
     {
-        // Triangles are tested in chunks of this many, each chunk skipped when the ray misses its box.
-        const int ChunkSize = 8;
-
         Mesh shared;
         Vector3[] vertices = new Vector3[0];
         // Each triangle as a corner and its two edges from that corner, 9 floats a triangle.
         float[] corners = new float[0];
-        // Local boxes as min x, y, z and max x, y, z: the whole mesh's first, then each chunk's.
-        float[] boxes = new float[0];
+        Bounds localBounds;
 
         // The shape is taken when the mesh is assigned: a later change to the mesh reaches the
         // collider only when it is assigned again.
@@ -77,24 +73,14 @@ namespace UnityEngine
                 shared = value;
                 vertices = value == null ? new Vector3[0] : value.vertices;
                 int[] triangles = value == null ? new int[0] : value.triangles;
+                localBounds = value == null ? new Bounds() : value.bounds;
                 corners = new float[triangles.Length * 3];
-                boxes = new float[(triangles.Length / 3 / ChunkSize + 2) * 6];
-                for (int k = 0; k < boxes.Length; k++) boxes[k] = k % 6 < 3 ? float.PositiveInfinity : float.NegativeInfinity;
                 for (int i = 0; i + 2 < triangles.Length; i += 3)
                 {
-                    Vector3 a = vertices[triangles[i]], b = vertices[triangles[i + 1]], c = vertices[triangles[i + 2]];
-                    Vector3 e1 = b - a, e2 = c - a;
+                    Vector3 a = vertices[triangles[i]], e1 = vertices[triangles[i + 1]] - a, e2 = vertices[triangles[i + 2]] - a;
                     new float[] { a.x, a.y, a.z, e1.x, e1.y, e1.z, e2.x, e2.y, e2.z }.CopyTo(corners, i * 3);
-                    foreach (int k in new[] { 0, (i / 3 / ChunkSize + 1) * 6 })
-                        foreach (Vector3 p in new[] { a, b, c }) Grow(boxes, k, p);
                 }
             }
-        }
-
-        static void Grow(float[] box, int k, Vector3 p)
-        {
-            box[k] = Math.Min(box[k], p.x); box[k + 1] = Math.Min(box[k + 1], p.y); box[k + 2] = Math.Min(box[k + 2], p.z);
-            box[k + 3] = Math.Max(box[k + 3], p.x); box[k + 4] = Math.Max(box[k + 4], p.y); box[k + 5] = Math.Max(box[k + 5], p.z);
         }
 
         // World-space bounds of the collider's vertices.
@@ -116,35 +102,30 @@ namespace UnityEngine
             hit = new RaycastHit();
             Vector3 o = transform.InverseTransformPoint(ray.origin);
             Vector3 d = transform.InverseTransformVector(ray.direction);
-            if (corners.Length == 0 || !HitsBox(o, d, 0)) return false;
+            if (corners.Length == 0 || !HitsBox(o, d)) return false;
 
             float nearest = float.PositiveInfinity, nearestU = 0, nearestV = 0;
             int nearestIndex = -1;
             float[] c = corners;
-            for (int chunk = 0; chunk * ChunkSize * 9 < c.Length; chunk++)
+            for (int i = 0; i < c.Length; i += 9)
             {
-                if (!HitsBox(o, d, (chunk + 1) * 6)) continue;
-                int end = Math.Min(c.Length, (chunk + 1) * ChunkSize * 9);
-                for (int i = chunk * ChunkSize * 9; i < end; i += 9)
-                {
-                    float e1x = c[i + 3], e1y = c[i + 4], e1z = c[i + 5], e2x = c[i + 6], e2y = c[i + 7], e2z = c[i + 8];
-                    float px = d.y * e2z - d.z * e2y, py = d.z * e2x - d.x * e2z, pz = d.x * e2y - d.y * e2x;
-                    float det = e1x * px + e1y * py + e1z * pz;
-                    if (det > -1e-12f && det < 1e-12f) continue;
-                    float inv = 1 / det;
-                    float sx = o.x - c[i], sy = o.y - c[i + 1], sz = o.z - c[i + 2];
-                    float u = (sx * px + sy * py + sz * pz) * inv;
-                    if (u < 0 || u > 1) continue;
-                    float qx = sy * e1z - sz * e1y, qy = sz * e1x - sx * e1z, qz = sx * e1y - sy * e1x;
-                    float v = (d.x * qx + d.y * qy + d.z * qz) * inv;
-                    if (v < 0 || u + v > 1) continue;
-                    float t = (e2x * qx + e2y * qy + e2z * qz) * inv;
-                    if (t < 0 || t >= nearest) continue;
-                    nearest = t;
-                    nearestU = u;
-                    nearestV = v;
-                    nearestIndex = i;
-                }
+                float e1x = c[i + 3], e1y = c[i + 4], e1z = c[i + 5], e2x = c[i + 6], e2y = c[i + 7], e2z = c[i + 8];
+                float px = d.y * e2z - d.z * e2y, py = d.z * e2x - d.x * e2z, pz = d.x * e2y - d.y * e2x;
+                float det = e1x * px + e1y * py + e1z * pz;
+                if (det > -1e-12f && det < 1e-12f) continue;
+                float inv = 1 / det;
+                float sx = o.x - c[i], sy = o.y - c[i + 1], sz = o.z - c[i + 2];
+                float u = (sx * px + sy * py + sz * pz) * inv;
+                if (u < 0 || u > 1) continue;
+                float qx = sy * e1z - sz * e1y, qy = sz * e1x - sx * e1z, qz = sx * e1y - sy * e1x;
+                float v = (d.x * qx + d.y * qy + d.z * qz) * inv;
+                if (v < 0 || u + v > 1) continue;
+                float t = (e2x * qx + e2y * qy + e2z * qz) * inv;
+                if (t < 0 || t >= nearest) continue;
+                nearest = t;
+                nearestU = u;
+                nearestV = v;
+                nearestIndex = i;
             }
             if (nearestIndex < 0) return false;
 
@@ -158,13 +139,13 @@ namespace UnityEngine
             return true;
         }
 
-        // Slab test against box k, a little widened so that rays along its edges still count.
-        bool HitsBox(Vector3 o, Vector3 d, int k)
+        // Slab test against the local bounds, a little widened so that rays along the edges still count.
+        bool HitsBox(Vector3 o, Vector3 d)
         {
+            Vector3 lo = localBounds.min, hi = localBounds.max;
             float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
-            return Slab(o.x, d.x, boxes[k], boxes[k + 3], ref enter, ref exit)
-                && Slab(o.y, d.y, boxes[k + 1], boxes[k + 4], ref enter, ref exit)
-                && Slab(o.z, d.z, boxes[k + 2], boxes[k + 5], ref enter, ref exit) && exit >= 0;
+            return Slab(o.x, d.x, lo.x, hi.x, ref enter, ref exit) && Slab(o.y, d.y, lo.y, hi.y, ref enter, ref exit)
+                && Slab(o.z, d.z, lo.z, hi.z, ref enter, ref exit) && exit >= 0;
         }
 
         static bool Slab(float o, float d, float lo, float hi, ref float enter, ref float exit)
