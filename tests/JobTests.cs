@@ -134,7 +134,7 @@ public class TargetTests : SceneTest {
         main.setCurrentTarget("C");
 
         Assert.Equal(new[] { Geometry("TargetB") }, Main.currentTarget);
-        Assert.Contains("C", Errors.ToString());
+        Assert.Contains("Name C ", Errors.ToString());
     }
 }
 
