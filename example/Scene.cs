@@ -8,8 +8,6 @@ using UnityEngine;
 /// </summary>
 public static class Scene {
 
-    public static readonly string[] TargetNames = { "A", "B" };
-
     // Every geometry that takes part, in the order they are built.
     public static readonly List<GameObject> Geometries = new List<GameObject>();
 
@@ -33,8 +31,8 @@ public static class Scene {
         Geometry("Inner", Grid(4, 4), new Vector3(0, 0, 3));
         Geometry("Wall", Grid(10, 10), new Vector3(0, 0, 0));
 
-        AddTarget(mainObject, TargetNames[0], targetA);
-        AddTarget(mainObject, TargetNames[1], targetB);
+        AddTarget(mainObject, "A", targetA);
+        AddTarget(mainObject, "B", targetB);
 
         // Camera 0 faces the targets head-on, camera 1 looks at them from the left at an angle.
         main.cameras = new GameObject[] {
