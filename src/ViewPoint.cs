@@ -94,9 +94,8 @@ public class ViewPoint{
             cut.precompute(camera.transform, targets);
             foreach (Transform target in targets) target.gameObject.SetActive(true);
             cut.computeFinalCut(targets, occlusionLevel, camera.GetComponent<Camera>());
-            // Post-increment passes the current level unchanged to the recursive call, then raises
-            // it for the next sibling.
-            processOccluder(occluder, targets, occlusionLevel++);
+            // The occluders behind this one are one level deeper; siblings share the level.
+            processOccluder(occluder, targets, occlusionLevel + 1);
         }
     }
 

@@ -166,13 +166,15 @@ public class CutTests : SceneTest {
     }
 
     [Fact]
-    public void WindowCutFromAnAngleCutsAHole() {
+    public void WindowCutFromAnAngleCutsTheOuterOccluderOneLevelFurther() {
         Main main = Prepared("Window Cut", "A");
         main.setActiveViewpoint(1);
         main.performFinalCut();
 
+        // The wall occludes the inner occluder, so its hole is one level larger (160 at the same level).
         Assert.Equal(new[] { "TargetA" }, HitsTowardsCorners(Camera(main, 1), "TargetA"));
-        Assert.InRange(Triangles("Wall"), 1, 199);
+        Assert.Equal(24, Triangles("Inner"));
+        Assert.Equal(128, Triangles("Wall"));
     }
 
     [Fact]
