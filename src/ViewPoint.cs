@@ -50,8 +50,8 @@ public class ViewPoint{
 
     public void performFinalCut(List<Transform> targets){
         GameObject[] geometries = GameObject.FindGameObjectsWithTag(Main.tagName);
-        // Tagged geometries are hidden while occluders are processed, then all are shown again
-        // after each target.
+        // Tagged geometries are hidden while the occluders of every target are processed, then
+        // all are shown again.
         for (int i = 0; i < geometries.Length; i++)
         {
             // disable annotation geometries
@@ -63,13 +63,13 @@ public class ViewPoint{
             {
                 int occlusionLevel = 0;
                 processOccluder(trans, targets, occlusionLevel);
-
-                for (int i = 0; i < geometries.Length; i++)
-                {
-                    // enable annotation geometries
-                    geometries[i].SetActive(true);
-                }
             }
+
+        for (int i = 0; i < geometries.Length; i++)
+        {
+            // enable annotation geometries
+            geometries[i].SetActive(true);
+        }
     }
 
     public void resetGeometries(){

@@ -178,6 +178,18 @@ public class CutTests : SceneTest {
     }
 
     [Fact]
+    public void FinalCutForATargetWithoutGeometriesLeavesEveryGeometryShown() {
+        Main main = Prepared("Window Cut", "A");
+        Target none = main.gameObject.AddComponent<Target>();
+        none.TargetName = "None";
+        none.targetObject = new GameObject[0];
+        main.setCurrentTarget("None");
+        main.performFinalCut();
+
+        Assert.All(Scene.Geometries, g => Assert.True(g.activeSelf));
+    }
+
+    [Fact]
     public void BoxCutRemovesTheTrianglesInFrontOfTheTarget() {
         Main main = Prepared("Box Cut", "A");
         main.performFinalCut();
