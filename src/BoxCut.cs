@@ -17,8 +17,8 @@ public class BoxCut : Cut
 {
     private Transform geoTrans;
     /// <summary>
-    /// This triangle index list is captured in precompute and reused by computeFinalCut, so each
-    /// final cut filters this stored list and not the current mesh triangles.
+    /// This triangle index list is set in precompute to the triangles from before the first cut and
+    /// reused by computeFinalCut, so each final cut filters the whole mesh and not its cut triangles.
     /// </summary>
     private int[] triangles;
     /// <summary>
@@ -43,7 +43,7 @@ public class BoxCut : Cut
         if (this.startTriangles == null)
             this.startTriangles = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
 
-        triangles = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
+        triangles = this.startTriangles;
         foreach (Transform target in targets)
             target.gameObject.SetActive(true);
 

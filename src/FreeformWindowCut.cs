@@ -22,6 +22,9 @@ public class FreeformWindowCut : Cut {
 
     private Dictionary<int, List<int>> preTriangles;
 
+    //the triangles from before the first cut; every level is cut from them
+    private int[] startTriangles;
+
     /// <summary>
     /// World-space contour of the occluder as seen from the camera. It is empty until precompute
     /// runs, and stays empty if the mesh projects to nothing.
@@ -53,6 +56,8 @@ public class FreeformWindowCut : Cut {
 
         // Reset on every call so cuts from an earlier target or camera are not reused.
         preTriangles = new Dictionary<int, List<int>>();
+        if (startTriangles == null)
+            startTriangles = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.triangles;
 
         border = findBorder(camera.GetComponent<Camera>());
 
@@ -66,7 +71,7 @@ public class FreeformWindowCut : Cut {
             preWindowBoundaries = computePredefinedBoundaries(border, targetCenter);
 
             // Level 0 restores the whole mesh, so resetGeometry can undo any cut.
-            preTriangles.Add(0, ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.triangles.ToList());
+            preTriangles.Add(0, startTriangles.ToList());
             // Level 10 keeps no triangles, which removes the occluder entirely.
             preTriangles.Add(10, new List<int>());
         }
@@ -269,7 +274,7 @@ public class FreeformWindowCut : Cut {
             Mesh vertexMash = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh;
 
             Vector3[] vertexList = vertexMash.vertices;
-            int[] triangleListGeometry = vertexMash.triangles;
+            int[] triangleListGeometry = startTriangles;
 
             for (int i = 0; i < triangleListGeometry.Length - 2; i += 3) {
                 int pn1 = triangleListGeometry[i];

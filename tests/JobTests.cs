@@ -196,6 +196,14 @@ public class CutTests : SceneTest {
 
         Assert.InRange(Triangles("Inner"), 1, 31);
         Assert.InRange(Triangles("Wall"), 1, 199);
+        int wall = Triangles("Wall");
+
+        // After a cut from the other camera, the wall is cut from its whole mesh again.
+        main.setActiveViewpoint(1);
+        main.performFinalCut();
+        main.setActiveViewpoint(0);
+        main.performFinalCut();
+        Assert.Equal(wall, Triangles("Wall"));
     }
 
     [Theory]
@@ -203,6 +211,8 @@ public class CutTests : SceneTest {
     [InlineData("Box Cut")]
     public void ResetGeometryRestoresMeshAndCollider(string cutName) {
         Main main = Prepared(cutName, "A");
+        // The second final cut precomputes on the cut mesh.
+        main.performFinalCut();
         main.performFinalCut();
         main.resetGeometry();
 
