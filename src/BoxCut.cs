@@ -386,7 +386,7 @@ public class BoxCut : Cut
             Vector3 size = center - par1;
             size.x = Mathf.Abs(size.x);
             size.y = Mathf.Abs(size.y);
-            size.z = Mathf.Abs(size.y);
+            size.z = Mathf.Abs(size.z);
 
             size = size * 2;
             return new Bounds(center, size);

@@ -206,6 +206,19 @@ public class CutTests : SceneTest {
         Assert.Equal(wall, Triangles("Wall"));
     }
 
+    [Fact]
+    public void BoxCutOfATiltedOccluderIsAsDeepAsItsHits() {
+        Main main = Scene.Build("Box Cut");
+        // Tilted so that it spans far more in z than in y; the box in front of the target takes all of it.
+        Geometry("Inner").transform.rotation = Quaternion.Euler(75, 0, 0);
+        main.computeViewPoints();
+        main.computeOcclusionGraph();
+        main.setCurrentTarget("A");
+        main.performFinalCut();
+
+        Assert.Equal(0, Triangles("Inner"));
+    }
+
     [Theory]
     [InlineData("Window Cut")]
     [InlineData("Box Cut")]
