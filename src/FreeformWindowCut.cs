@@ -596,7 +596,8 @@ public class FreeformWindowCut : Cut {
          * @param percentDistance the percental distance of the innerboundary from the outerBoundary towards the centroid
          * @return List of the borderpoints of the innerBoundary
          */
-        outerBoundary.Add(outerBoundary[0]);
+        // A closed copy, so the outer border itself is not extended by each call.
+        outerBoundary = new List<Vector3>(outerBoundary) { outerBoundary[0] };
 
         List<Vector3> innerBoundary = new List<Vector3>();
 
