@@ -336,7 +336,7 @@ public class FreeformWindowCut : Cut {
 
         //when targets are visible cut geoemtry according to occlusion level
 
-        if (u < 10) {
+        if (u <= 10) {
             if(!preTriangles.ContainsKey(u))
                 preTriangles.Add(u, computeCut(u, camera));
 
