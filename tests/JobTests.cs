@@ -155,7 +155,7 @@ public class CutTests : SceneTest {
     }
 
     [Fact]
-    public void WindowCutOpensTheSmallestHolesThatShowTheTarget() {
+    public void WindowCutOpensHolesThatShowTheTarget() {
         Main main = Prepared("Window Cut", "A");
         main.precomputeCuts();
         main.performFinalCut();
