@@ -94,7 +94,7 @@ public class ViewPoint{
             cut.precompute(camera.transform, targets);
             foreach (Transform target in targets) target.gameObject.SetActive(true);
             cut.computeFinalCut(targets, occlusionLevel, camera.GetComponent<Camera>());
-            // The occluders behind this one are one level deeper; siblings share the level.
+            // The occluders of this occluder are one level deeper; siblings share the level.
             processOccluder(occluder, targets, occlusionLevel + 1);
         }
     }
