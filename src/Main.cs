@@ -10,7 +10,7 @@ using UnityEngine;
 
 public class Main : MonoBehaviour {
 
-    //if you change the tagname also change it in CutManager.js
+    //if you change the tagname also change it in CutManager.cs
     public static string tagName = "CutObject";
 
     //the viewpoints (virtual cameras) that should be used

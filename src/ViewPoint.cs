@@ -13,7 +13,6 @@ public class ViewPoint{
     public ViewPoint(GameObject camera) {
         cuts = new List<Cut>();
         this.camera = camera;
-        cuts = new List<Cut>();
     }
 
     public void addCut(Cut cut) {
@@ -86,9 +85,7 @@ public class ViewPoint{
         foreach (Transform occluder in occluders){
 
             // Throws if no cut wraps the occluder's transform.
-            var cut =
-                cuts.First(c => c
-                    .getTransform() == occluder);
+            var cut = cuts.First(c => c.getTransform() == occluder);
             // Targets are hidden during precompute and shown again before the final cut.
             foreach (Transform target in targets) target.gameObject.SetActive(false);
             cut.precompute(camera.transform, targets);
