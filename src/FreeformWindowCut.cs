@@ -57,7 +57,7 @@ public class FreeformWindowCut : Cut {
         // Reset on every call so cuts from an earlier target or camera are not reused.
         preTriangles = new Dictionary<int, List<int>>();
         if (startTriangles == null)
-            startTriangles = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.triangles;
+            startTriangles = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
 
         border = findBorder(camera.GetComponent<Camera>());
 
@@ -84,8 +84,8 @@ public class FreeformWindowCut : Cut {
         Debug.Log("Start find border of Geoemtry " + geoTrans.name);
 
         List<Vector3> screenList = new List<Vector3>();
-        Vector3[] vertexList = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.vertices;
-        int[] triangleList = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.triangles;
+        Vector3[] vertexList = geoTrans.GetComponent<MeshFilter>().mesh.vertices;
+        int[] triangleList = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
 
         List<int> pointsOnJointToVisit = new List<int>();
         List<Vector3> pointsOnJointList = new List<Vector3>();
@@ -125,7 +125,7 @@ public class FreeformWindowCut : Cut {
         Vector3 centerOfTargets = Vector3.zero;
 
         foreach (Transform target in targets) {
-            Mesh targetM = ((MeshFilter)target.GetComponent(typeof(MeshFilter))).mesh;
+            Mesh targetM = target.GetComponent<MeshFilter>().mesh;
 
             centerOfTargets = centerOfTargets + target.transform.TransformPoint(targetM.bounds.center);
         }
@@ -217,7 +217,7 @@ public class FreeformWindowCut : Cut {
 
         for (int i = 0; i < keys.Count; i++) {
             if (keys[i] == 0) {
-                preTriangles.Add(keys[i], ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh.triangles.ToList());
+                preTriangles.Add(keys[i], geoTrans.GetComponent<MeshFilter>().mesh.triangles.ToList());
             }
             else if (keys[i] == 1) {
                 preTriangles.Add(keys[i], new List<int>());
@@ -233,7 +233,7 @@ public class FreeformWindowCut : Cut {
     /// normals are kept.
     /// </summary>
     private void cutMesh(int u) {
-        Mesh vertexMash = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh;
+        Mesh vertexMash = geoTrans.GetComponent<MeshFilter>().mesh;
 
         Vector3[] vertices = vertexMash.vertices;
         Vector2[] uvs = vertexMash.uv;
@@ -250,7 +250,7 @@ public class FreeformWindowCut : Cut {
 
         Debug.Log("triangles: " + vertexMash.triangles.Length + " vertices: " + vertexMash.vertices.Length + " normals: " + vertexMash.normals.Length);
 
-        ((MeshCollider)geoTrans.GetComponent(typeof(MeshCollider))).sharedMesh = vertexMash;
+        geoTrans.GetComponent<MeshCollider>().sharedMesh = vertexMash;
     }
 
     /// <summary>
@@ -271,7 +271,7 @@ public class FreeformWindowCut : Cut {
         // Windows with three or fewer points return no triangles, so that level hides the whole
         // occluder.
         if (window.Count > 3) {
-            Mesh vertexMash = ((MeshFilter)geoTrans.GetComponent(typeof(MeshFilter))).mesh;
+            Mesh vertexMash = geoTrans.GetComponent<MeshFilter>().mesh;
 
             Vector3[] vertexList = vertexMash.vertices;
             int[] triangleListGeometry = startTriangles;
@@ -362,10 +362,10 @@ public class FreeformWindowCut : Cut {
     private bool targetIsFullyVisible(Transform cutModel, List<Transform> targets, Camera camera) {
         //only test bounding box
 
-        Bounds bounds = ((MeshCollider)targets[0].GetComponent(typeof(MeshCollider))).bounds;
+        Bounds bounds = targets[0].GetComponent<MeshCollider>().bounds;
 
         for (int i = 1; i < targets.Count; i++) {
-            bounds.Encapsulate(((MeshCollider)targets[i].GetComponent(typeof(MeshCollider))).bounds);
+            bounds.Encapsulate(targets[i].GetComponent<MeshCollider>().bounds);
         }
 
         for (int x = 0; x <= 1; x++) {

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not Unity's code): the scene's objects and their components. There is no
 // hierarchy: every GameObject stands at the scene's root, and an inactive one is left out of Find,
 // FindGameObjectsWithTag and the raycasts.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,7 +50,6 @@ namespace UnityEngine
                 if (component is T) return (T)(object)component;
             return default(T);
         }
-        public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 
         public static GameObject Find(string name) { return scene.FirstOrDefault(o => o.activeSelf && o.name == name); }
@@ -70,7 +68,6 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
     }
 
