@@ -83,11 +83,8 @@ public class FreeformWindowCut : Cut {
 
         Debug.Log("Start find border of Geoemtry " + geoTrans.name);
 
-        List<Vector3> screenList = new List<Vector3>();
         Vector3[] vertexList = geoTrans.GetComponent<MeshFilter>().mesh.vertices;
-        int[] triangleList = geoTrans.GetComponent<MeshFilter>().mesh.triangles;
 
-        List<int> pointsOnJointToVisit = new List<int>();
         List<Vector3> pointsOnJointList = new List<Vector3>();
 
         //remove duplicate points.
@@ -137,8 +134,6 @@ public class FreeformWindowCut : Cut {
 
     //returns the central point of a polygon by computing the midpoint of the bounding box
     private Vector3 computeCentroid(List<Vector3> polygonList) {
-        Vector3 centroid = Vector3.zero;
-
         float minX = polygonList.Min(v => v.x);
         float maxX = polygonList.Max(v => v.x);
         float minY = polygonList.Min(v => v.y);
@@ -233,24 +228,24 @@ public class FreeformWindowCut : Cut {
     /// normals are kept.
     /// </summary>
     private void cutMesh(int u) {
-        Mesh vertexMash = geoTrans.GetComponent<MeshFilter>().mesh;
+        Mesh mesh = geoTrans.GetComponent<MeshFilter>().mesh;
 
-        Vector3[] vertices = vertexMash.vertices;
-        Vector2[] uvs = vertexMash.uv;
-        Vector3[] normals = vertexMash.normals;
+        Vector3[] vertices = mesh.vertices;
+        Vector2[] uvs = mesh.uv;
+        Vector3[] normals = mesh.normals;
 
         // Clear drops the triangles. Vertices must be assigned again before triangles, because
         // triangle indices are checked against the current vertex count.
-        vertexMash.Clear();
+        mesh.Clear();
 
-        vertexMash.vertices = vertices;
-        vertexMash.uv = uvs;
-        vertexMash.normals = normals;
-        vertexMash.triangles = preTriangles[u].ToArray();
+        mesh.vertices = vertices;
+        mesh.uv = uvs;
+        mesh.normals = normals;
+        mesh.triangles = preTriangles[u].ToArray();
 
-        Debug.Log("triangles: " + vertexMash.triangles.Length + " vertices: " + vertexMash.vertices.Length + " normals: " + vertexMash.normals.Length);
+        Debug.Log("triangles: " + mesh.triangles.Length + " vertices: " + mesh.vertices.Length + " normals: " + mesh.normals.Length);
 
-        geoTrans.GetComponent<MeshCollider>().sharedMesh = vertexMash;
+        geoTrans.GetComponent<MeshCollider>().sharedMesh = mesh;
     }
 
     /// <summary>
@@ -271,9 +266,9 @@ public class FreeformWindowCut : Cut {
         // Windows with three or fewer points return no triangles, so that level hides the whole
         // occluder.
         if (window.Count > 3) {
-            Mesh vertexMash = geoTrans.GetComponent<MeshFilter>().mesh;
+            Mesh mesh = geoTrans.GetComponent<MeshFilter>().mesh;
 
-            Vector3[] vertexList = vertexMash.vertices;
+            Vector3[] vertexList = mesh.vertices;
             int[] triangleListGeometry = startTriangles;
 
             for (int i = 0; i < triangleListGeometry.Length - 2; i += 3) {
@@ -423,7 +418,7 @@ public class FreeformWindowCut : Cut {
                     numIntersections++;
                 }
             }
-            catch (Exception e) {
+            catch (Exception) {
                 // An edge parallel to the test ray, or of zero length, throws in
                 // lineIntersectionPoint and crosses nothing.
             }
