@@ -22,10 +22,10 @@ public class BoxCut : Cut
     /// </summary>
     private int[] triangles;
     /// <summary>
-    /// vv holds the per-axis maxima and vv2 the per-axis minima of the hit points, in the
+    /// maxHit holds the per-axis maxima and minHit the per-axis minima of the hit points, in the
     /// occluder's bounds parameter space. Both are null when no hit qualified.
     /// </summary>
-    private ParameterSpace vv = null, vv2 = null;
+    private ParameterSpace maxHit = null, minHit = null;
     private int[] startTriangles = null; //used to reset the modified meshes to its origianl geo
 
     public BoxCut(Transform geoTrans)
@@ -50,15 +50,14 @@ public class BoxCut : Cut
         // The parameter space of the hits is measured relative to the occluder collider's world
         // bounds.
         Bounds boundsOfShadowCaster = geoTrans.GetComponent<MeshCollider>().bounds;
-        List<ParameterSpace> ppp = new List<ParameterSpace>();
+        List<ParameterSpace> hitParameters = new List<ParameterSpace>();
 
         // targets must be non-empty, and every target needs a MeshCollider.
-        Bounds boundingBoxOfTargets = targets[0].GetComponent<MeshCollider>().bounds;
+        Bounds bounds = targets[0].GetComponent<MeshCollider>().bounds;
         for (int i = 1; i < targets.Count; i++)
         {
-            boundingBoxOfTargets.Encapsulate(targets[i].GetComponent<MeshCollider>().bounds);
+            bounds.Encapsulate(targets[i].GetComponent<MeshCollider>().bounds);
         }
-        Bounds bounds = boundingBoxOfTargets;
         drawBoundingBox(bounds, Color.yellow);
         drawBoundingBox(boundsOfShadowCaster, Color.green);
 
@@ -76,7 +75,7 @@ public class BoxCut : Cut
                             for (int ww = -2; ww <= 2; ww++)
                             {
                                 //no ray from a corner to corner through the center
-                                if ((u == uu && w == ww && v == vv))
+                                if (u == uu && w == ww && v == vv)
                                 {
                                     // Equal endpoints would sample the same point over and over.
                                     continue;
@@ -124,16 +123,16 @@ public class BoxCut : Cut
                                         RaycastHit firstHit = hits.Where(target => target.transform.name == geoTrans.name).First();
 
                                         // create point in parameter space for this vertex
-                                        ParameterSpace pp = new ParameterSpace(firstHit.point, boundsOfShadowCaster);
+                                        ParameterSpace hitParameter = new ParameterSpace(firstHit.point, boundsOfShadowCaster);
 
                                         //compute distance between center of targets & camera center
-                                        float minTargetDist = (getCenterOfTarget(targets) - camera.position).magnitude; ;
+                                        float minTargetDist = (getCenterOfTarget(targets) - camera.position).magnitude;
                                         //compute distance between firsthit & camera center
                                         float firstHitDistance = (firstHit.point - camera.position).magnitude;
 
                                         //consider this cut only when hit is closer to camera then target
                                         if (minTargetDist > firstHitDistance)
-                                            ppp.Add(pp);
+                                            hitParameters.Add(hitParameter);
                                     }
                                 }
                             }
@@ -145,24 +144,24 @@ public class BoxCut : Cut
 
         // The extremes are taken per axis, so the box corners can combine coordinates from
         // different hits.
-        this.vv = ParameterSpace.Largest(ppp);
-        this.vv2 = ParameterSpace.Smallest(ppp);
+        this.maxHit = ParameterSpace.Largest(hitParameters);
+        this.minHit = ParameterSpace.Smallest(hitParameters);
 
-        if (vv == null || vv2 == null)
+        if (maxHit == null || minHit == null)
             return;
 
-        Bounds bbb = ParameterSpace.CreateNewBounds(vv.GetPosition(), vv2.GetPosition());
-        drawBoundingBox(bbb, Color.red);
+        Bounds cutBox = ParameterSpace.CreateNewBounds(maxHit.GetPosition(), minHit.GetPosition());
+        drawBoundingBox(cutBox, Color.red);
     }
 
     public void computeFinalCut(List<Transform> targets, int occlusionLevel, Camera camera)
     {
         geoTrans.gameObject.SetActive(true);
 
-        if (vv == null || vv2 == null)
+        if (maxHit == null || minHit == null)
             return;
 
-        Bounds bbb = ParameterSpace.CreateNewBounds(vv.GetPosition(), vv2.GetPosition());
+        Bounds cutBox = ParameterSpace.CreateNewBounds(maxHit.GetPosition(), minHit.GetPosition());
 
         // get vertices from geoTrans and compute world space
         Mesh mesh = geoTrans.GetComponent<MeshFilter>().mesh;
@@ -178,12 +177,12 @@ public class BoxCut : Cut
         mesh.uv = uvList;
         mesh.normals = normalsList;
 
-        List<int> ttt = new List<int>();
+        List<int> keptTriangles = new List<int>();
 
         //bounding box increases by (occlusionLevel + 4) / 20 of its size
-        bbb = new Bounds(bbb.center,
-                        bbb.size + (bbb.size * (((float)occlusionLevel + 4) / 20f)));
-        drawBoundingBox(bbb, Color.magenta);
+        cutBox = new Bounds(cutBox.center,
+                        cutBox.size + (cutBox.size * ((occlusionLevel + 4) / 20f)));
+        drawBoundingBox(cutBox, Color.magenta);
 
         //keep all triangles that are outside of the cutting area defined by the hits of the occlusion algorithm
         //all other triangles are removed by creating a new mesh
@@ -200,18 +199,18 @@ public class BoxCut : Cut
 
             int count = 0;
             foreach (Vector3 p in pointsToEvaluate) {
-                if (bbb.Contains(p))
+                if (cutBox.Contains(p))
                     count++;
             }
             // A triangle is removed as soon as any one of its vertices lies inside the scaled box.
             if (count >= 1) { continue;}
 
-            ttt.Add(triangles[i]);
-            ttt.Add(triangles[i + 1]);
-            ttt.Add(triangles[i + 2]);
+            keptTriangles.Add(triangles[i]);
+            keptTriangles.Add(triangles[i + 1]);
+            keptTriangles.Add(triangles[i + 2]);
         }
                 
-        mesh.triangles = ttt.ToArray();
+        mesh.triangles = keptTriangles.ToArray();
         // Assigning the cut mesh to the collider means later raycasts see the cut shape.
         geoTrans.GetComponent<MeshCollider>().sharedMesh = mesh;
     }
@@ -317,7 +316,6 @@ public class BoxCut : Cut
 
         public static ParameterSpace Largest(List<ParameterSpace> parameterSpaces)
         {
-            ParameterSpace LargestParameterSpace = null;
             if (parameterSpaces.Count == 0)
                 return null;
 
@@ -336,13 +334,11 @@ public class BoxCut : Cut
             }
             // The bounds of the first entry are used for the result, because all entries are
             // created with the same occluder bounds in one precompute.
-            LargestParameterSpace = new ParameterSpace(maxU, maxV, maxW, parameterSpaces.First()._bounds);
-            return LargestParameterSpace;
+            return new ParameterSpace(maxU, maxV, maxW, parameterSpaces.First()._bounds);
         }
 
         public static ParameterSpace Smallest(List<ParameterSpace> parameterSpaces)
         {
-            ParameterSpace LargestParameterSpace = null;
             if (parameterSpaces.Count == 0)
                 return null;
 
@@ -357,8 +353,7 @@ public class BoxCut : Cut
                 if (p.w < minW)
                     minW = p.w;
             }
-            LargestParameterSpace = new ParameterSpace(minU, minV, minW, parameterSpaces.First()._bounds);
-            return LargestParameterSpace;
+            return new ParameterSpace(minU, minV, minW, parameterSpaces.First()._bounds);
         }
 
         /// <summary>
@@ -367,14 +362,14 @@ public class BoxCut : Cut
         /// </summary>
         public Vector3 GetPosition()
         {
-            Vector3 again = _bounds.min;
+            Vector3 position = _bounds.min;
             Vector3 s = _bounds.size;
             s.x = s.x * u;
             s.y = s.y * v;
             s.z = s.z * w;
 
-            again += s;
-            return again;
+            position += s;
+            return position;
         }
 
         /// <summary>
@@ -392,7 +387,7 @@ public class BoxCut : Cut
             return new Bounds(center, size);
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return "u: " + u + " v: " + v + " w: " + w + " center: " + _bounds.center + " size: " + _bounds.size;
         }
