@@ -36,7 +36,6 @@ public class OcclusionGraph {
         // makes the name order independent of the order FindGameObjectsWithTag returns.
         fileName = camera.transform.position.GetHashCode() + "_" + camera.transform.rotation.GetHashCode() + "_" +
             fileName.GetHashCode() + fileEnding;
-        directOccluders = new Dictionary<string, List<Transform>>();
         directOccluders = loadFile(fileName);
 
         // A non-empty cache skips layer computation entirely; computeGraph then also returns
@@ -59,18 +58,18 @@ public class OcclusionGraph {
             // each pass. Indices are rebuilt per pass to match it.
             activeGeometries = GameObject.FindGameObjectsWithTag(Main.tagName);
             Layer currentLayer = new Layer(layerCount);
-            List<Transform> visibilities = new List<Transform>();
-            Dictionary<string, int> pixelVectors = new Dictionary<string, int>();
+            List<Transform> activeTransforms = new List<Transform>();
+            Dictionary<string, int> geoIndexByName = new Dictionary<string, int>();
             for (int i = 0; i < activeGeometries.Length; i++)
             {
-                visibilities.Add(activeGeometries[i].transform);
+                activeTransforms.Add(activeGeometries[i].transform);
                 // Throws on duplicate names, and lookups later throw if a ray hits a collider
                 // whose name is not among the tagged objects.
-                pixelVectors.Add(activeGeometries[i].transform.name, i);
+                geoIndexByName.Add(activeGeometries[i].transform.name, i);
             }
             int[] nrOfRaysFront = new int[activeGeometries.Length];
             int[] nrOfRaysBehind = new int[activeGeometries.Length];
-            int rayBehind = -1;
+            int hitIndex = -1;
             
             for (int x = 0; x < Screen.width; x++)
             {
@@ -85,8 +84,8 @@ public class OcclusionGraph {
                     {
                         // Every hit first counts as behind; the nearest hit is moved from behind
                         // to front after the loop.
-                        rayBehind = pixelVectors[results[i].transform.name];
-                        nrOfRaysBehind[rayBehind]++;
+                        hitIndex = geoIndexByName[results[i].transform.name];
+                        nrOfRaysBehind[hitIndex]++;
 
                         // Calculate the distance from camera to hit position
                         var dist = (results[i].point - camera.transform.position).magnitude;
@@ -101,31 +100,31 @@ public class OcclusionGraph {
                         continue;
                     }
 
-                    rayBehind = pixelVectors[results[min_hit].transform.name];
-                    nrOfRaysBehind[rayBehind]--;
-                    nrOfRaysFront[rayBehind]++;
+                    hitIndex = geoIndexByName[results[min_hit].transform.name];
+                    nrOfRaysBehind[hitIndex]--;
+                    nrOfRaysFront[hitIndex]++;
                 }
             }
 
             float layerMax = 0.0f;
             int layerMaxIndex = 0;
 
-            for (int i = 0; i < visibilities.Count; i++)
+            for (int i = 0; i < activeTransforms.Count; i++)
             {
                 // Share of a geometry's hits where it was nearest, e.g. 90 front and 10 behind
                 // gives 0.9. A geometry hit by no ray gives 0/0, which is NaN and fails both
                 // comparisons.
-                float geometryCounter = (float)nrOfRaysFront[i] / ((float)nrOfRaysFront[i] + (float)nrOfRaysBehind[i]);
-                if (geometryCounter >= layerMax)
+                float frontRatio = (float)nrOfRaysFront[i] / (nrOfRaysFront[i] + nrOfRaysBehind[i]);
+                if (frontRatio >= layerMax)
                 {
-                    layerMax = geometryCounter;
+                    layerMax = frontRatio;
                     layerMaxIndex = i;
                 }
                 // Geometries nearest on at least 90% of their hits form this layer.
-                if (geometryCounter >= layerVisibilityRATIO)
+                if (frontRatio >= layerVisibilityRATIO)
                 {
-                    currentLayer.addTransform(visibilities[i]);
-                    visibilities[i].gameObject.SetActive(false);
+                    currentLayer.addTransform(activeTransforms[i]);
+                    activeTransforms[i].gameObject.SetActive(false);
                     geoCounter--;
                 }
             }
@@ -134,8 +133,8 @@ public class OcclusionGraph {
             if (currentLayer.getTransformList().Count == 0)
             {
                 // Fallback so each pass removes something even when nothing reaches the ratio.
-                currentLayer.addTransform(visibilities[layerMaxIndex]);
-                visibilities[layerMaxIndex].gameObject.SetActive(false);
+                currentLayer.addTransform(activeTransforms[layerMaxIndex]);
+                activeTransforms[layerMaxIndex].gameObject.SetActive(false);
                 geoCounter--;
             }
             layers.Add(currentLayer);
@@ -219,13 +218,13 @@ public class OcclusionGraph {
                     // Fraction of the target's pixels where this geometry is the direct occluder,
                     // e.g. 30 of 100 pixels gives 0.3, which passes the 0.2 threshold. With zero
                     // target pixels the division yields NaN or infinity.
-                    float geoSizeRatio = (float)geoCounters[j] / (float)counterFrontTarget;
+                    float geoSizeRatio = (float)geoCounters[j] / counterFrontTarget;
                     if (geoSizeRatio >= graphOcclusionRATIO) {
                         parents.Add(geoList[j]);
                     }
                 }
                 
-                directOccluders.Add(trans.transform.name, parents);
+                directOccluders.Add(trans.name, parents);
                 // Stays hidden so later, nearer layers do not see it behind them.
                 trans.gameObject.SetActive(false);
             }
@@ -237,7 +236,7 @@ public class OcclusionGraph {
     }
     
     private bool doesFileExist(string fileName){
-        return System.IO.File.Exists((string) fileName);
+        return File.Exists(fileName);
     }
 
     private Dictionary<string, List<Transform>> loadFile(string fileName){
@@ -260,7 +259,7 @@ public class OcclusionGraph {
             if (occlusionKeys.Contains(key) == true){
                 List<Transform> transforms = directOccluders[key];
                 occlusionKeys.Add(key);
-                transforms.Add(GameObject.Find((string) pair.Value).transform);
+                transforms.Add(GameObject.Find(pair.Value).transform);
                 directOccluders[key] = transforms;
             }
             else{
